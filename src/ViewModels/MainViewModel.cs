@@ -542,7 +542,7 @@ public sealed class MainViewModel : ObservableObject, IDisposable
                     _settings.KeepDirectory,
                     _settings.RejectDirectory,
                     _settings.ConflictStrategy,
-                    overwrite: false,
+                    autoCreateDirectory: _settings.AutoCreateDirectories,
                     ConfirmCreateDirectory,
                     ResolveConflict));
 
@@ -571,7 +571,7 @@ public sealed class MainViewModel : ObservableObject, IDisposable
                 path,
                 destination,
                 _settings.ConflictStrategy,
-                overwrite: false,
+                autoCreateDirectory: _settings.AutoCreateDirectories,
                 ConfirmCreateDirectory,
                 ResolveConflict));
 

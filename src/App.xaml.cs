@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace Mp3Reviewer;
+
+public partial class App : Application
+{
+}
