@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Microsoft.Win32;
+using Mp3Reviewer.Services;
 using Mp3Reviewer.ViewModels;
 
 namespace Mp3Reviewer.Views;
@@ -17,6 +18,7 @@ public partial class MainWindow : Window
         DataContext = _viewModel;
         _viewModel.RequestConfirmYesNo += ConfirmYesNo;
         _viewModel.RequestConflictResolution += ResolveConflict;
+        _viewModel.RequestOpenSettings += OpenSettings;
     }
 
     private async void OnLoaded(object sender, RoutedEventArgs e) => await _viewModel.InitializeAsync();
@@ -28,6 +30,17 @@ public partial class MainWindow : Window
     private void OnSeekDragStarted(object sender, DragStartedEventArgs e) => _viewModel.BeginSeekDrag();
 
     private void OnSeekDragCompleted(object sender, DragCompletedEventArgs e) => _viewModel.EndSeekDrag(TimelineSlider.Value);
+
+    private async void OpenSettings(object? sender, EventArgs e)
+    {
+        var settingsViewModel = new SettingsViewModel(new SettingsService(), _viewModel.Settings);
+        var window = new SettingsWindow(settingsViewModel) { Owner = this };
+        if (window.ShowDialog() == true)
+        {
+            _viewModel.ApplySettings(settingsViewModel.SavedSettings);
+            await _viewModel.RefreshAsync();
+        }
+    }
 
     /// <summary>
     /// The view model may ask from a worker thread while a move runs, so the dialogs are shown on
