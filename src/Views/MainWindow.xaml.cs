@@ -56,7 +56,9 @@ public partial class MainWindow : Window
             Title = "'" + Path.GetFileName(intendedDestination) + "' already exists: choose where to move " + Path.GetFileName(sourcePath),
             InitialDirectory = Path.GetDirectoryName(intendedDestination),
             FileName = Path.GetFileName(intendedDestination),
-            Filter = "MP3 files (*.mp3)|*.mp3"
+            Filter = "MP3 files (*.mp3)|*.mp3",
+            // A chosen file that exists is numbered by the move, never replaced.
+            OverwritePrompt = false
         };
         return dialog.ShowDialog(this) == true ? dialog.FileName : null;
     });
