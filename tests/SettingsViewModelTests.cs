@@ -39,9 +39,10 @@ public sealed class SettingsViewModelTests : IDisposable
         viewModel.NextShortcut = "J";
         viewModel.SaveCommand.Execute(null);
 
+        var saved = _settingsService.Load();
         Assert.True(viewModel.DialogResult);
-        Assert.Equal(25, _settingsService.Load().SeekIntervalSeconds);
-        Assert.Equal("J", _settingsService.Load().Shortcuts.Next);
+        Assert.Equal(25, saved.SeekIntervalSeconds);
+        Assert.Equal("J", saved.Shortcuts.Next);
         Assert.Equal(10, original.SeekIntervalSeconds);
         Assert.Equal("N", original.Shortcuts.Next);
     }
