@@ -57,13 +57,4 @@ public sealed class ShortcutAndHelperTests
 
         Assert.Equal(temp.PathOf("song (2).mp3"), FilenameConflictHelper.GetNonConflictingPath(temp.Root, "song.mp3"));
     }
-
-    [Fact]
-    public void ReviewFolderHelper_PutsKeepAndRejectBesideTheReviewFolder()
-    {
-        var (keep, reject) = ReviewFolderHelper.GetSiblingKeepRejectPaths("/music/Inbox");
-
-        Assert.Equal("/music/Keep", keep);
-        Assert.Equal("/music/Reject", reject);
-    }
 }

@@ -11,7 +11,7 @@ public sealed class TempFolder : IDisposable
 
     public string File(string relativePath, string content = "mp3")
     {
-        var path = PathOf(relativePath);
+        var path = Path.GetFullPath(PathOf(relativePath));
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         System.IO.File.WriteAllText(path, content);
         return path;
