@@ -67,6 +67,19 @@ public sealed class SettingsViewModelTests : IDisposable
     }
 
     [Fact]
+    public void TypingASeparatorOrAnUnparsablePath_ShowsValidationInsteadOfThrowing()
+    {
+        var viewModel = new SettingsViewModel(_settingsService, ValidSettings());
+
+        viewModel.ReviewDirectory = Path.DirectorySeparatorChar.ToString();
+        viewModel.KeepDirectory = "Keep\0";
+
+        Assert.Empty(viewModel.ReviewValidation);
+        Assert.NotEmpty(viewModel.KeepValidation);
+        AssertNotSaved(viewModel);
+    }
+
+    [Fact]
     public void Save_TwoActionsOnOneKey_DoesNotSaveAndNamesTheConflict()
     {
         var viewModel = new SettingsViewModel(_settingsService, ValidSettings()) { NextShortcut = "k" };

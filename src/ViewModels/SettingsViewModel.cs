@@ -437,16 +437,17 @@ public sealed class SettingsViewModel : ObservableObject
         KeepValidation = ValidateDirectoryPath(KeepDirectory, "Keep");
         RejectValidation = ValidateDirectoryPath(RejectDirectory, "Reject");
 
-        // Paths are compared after trimming trailing separators and resolving to full form,
-        // without regard to case, so "C:\Music\" and "c:\music" count as the same folder.
-        if (!string.IsNullOrWhiteSpace(ReviewDirectory) && !string.IsNullOrWhiteSpace(KeepDirectory) &&
-            string.Equals(Path.GetFullPath(ReviewDirectory.TrimEnd('\\', '/')), Path.GetFullPath(KeepDirectory.TrimEnd('\\', '/')), StringComparison.OrdinalIgnoreCase))
+        // Only paths that passed the check above are compared, after resolving to full form and
+        // trimming trailing separators, without regard to case, so "C:\Music\" and "c:\music"
+        // count as the same folder.
+        if (string.IsNullOrEmpty(ReviewValidation) && string.IsNullOrEmpty(KeepValidation) &&
+            string.Equals(Path.GetFullPath(ReviewDirectory).TrimEnd('\\', '/'), Path.GetFullPath(KeepDirectory).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
         {
             KeepValidation = "Keep directory must be different from the Review directory.";
         }
 
-        if (!string.IsNullOrWhiteSpace(ReviewDirectory) && !string.IsNullOrWhiteSpace(RejectDirectory) &&
-            string.Equals(Path.GetFullPath(ReviewDirectory.TrimEnd('\\', '/')), Path.GetFullPath(RejectDirectory.TrimEnd('\\', '/')), StringComparison.OrdinalIgnoreCase))
+        if (string.IsNullOrEmpty(ReviewValidation) && string.IsNullOrEmpty(RejectValidation) &&
+            string.Equals(Path.GetFullPath(ReviewDirectory).TrimEnd('\\', '/'), Path.GetFullPath(RejectDirectory).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
         {
             RejectValidation = "Reject directory must be different from the Review directory.";
         }
